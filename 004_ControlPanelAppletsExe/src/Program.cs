@@ -83,8 +83,7 @@ namespace Control_Panel_Applets_Exe
                 {
                     tempMsg += "BRIVERIACloselid SetAutoRun finish";
                 }
-                // This repeats the same check on the same result, so a failure adds errorStr to
-                // the log a second time.
+                isSuccess = SetAutoRun2(ref errorStr);
                 if (!isSuccess)
                 {
                     writeErrorLog = true;
@@ -142,7 +141,7 @@ namespace Control_Panel_Applets_Exe
 
                     string keyStr = "\"" + sender + "\" " + Environment.CurrentDirectory + @"\LaunchDisplaySwitch.exe";
                     Microsoft.Win32.Registry.SetValue(keyName, "ValteLio", keyStr);
-                    keyStr = "\"" + sender + "\" " + Environment.CurrentDirectory + @"\ASUSCloselid.exe";
+                    keyStr = "\"" + sender + "\" " + Environment.CurrentDirectory + @"\BRIVERIACloselid.exe";
                     Microsoft.Win32.Registry.SetValue(keyName, "TaichiToast", keyStr);
                     // The service is started with "-i" only after both Run entries have been
                     // written.

@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
 using System.Runtime.InteropServices;
+using AfterCloselidTemp;
+using static AfterCloselidTemp.WinApi;
 
 namespace TaichiStatusManager
 {

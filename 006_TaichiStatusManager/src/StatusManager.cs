@@ -7,7 +7,8 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
-using TaichiStatusManager.WinApi;
+using AfterCloselidTemp;
+using static AfterCloselidTemp.WinApi;
 using System.Drawing;
 
 namespace TaichiStatusManager
@@ -365,8 +366,7 @@ namespace TaichiStatusManager
             {
                 SetGSensorStatus(1);
                 bool lastTimeEnable = GetFileAutoRotateStatus();
-                // realEnable is false in this branch, so neither inner condition can hold and
-                // Win+O is never sent from here.
+                realEnable = GetAutoRotateStates(out enableAutoRotate);
                 if (realEnable && lastTimeEnable && !enableAutoRotate)//之前设备autorotate为true,但是合盖的时候被程序关掉了
                 {
                     SetGSensorDoWindowPlusO();
@@ -753,6 +753,9 @@ namespace TaichiStatusManager
             if (!Start2CheckFinish)
             {
                 Start2CheckFinish = true;
+                Thread t = new Thread(new ThreadStart(CheckRotateThread));
+                t.IsBackground = true;
+                t.Start();
             }
         }
 

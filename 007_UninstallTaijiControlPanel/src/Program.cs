@@ -20,7 +20,7 @@ namespace UninstallTaijiControlPanel
             try
             {
                 //run BriveriaService.exe with -r
-                string serviceExePath = Environment.CurrentDirectory + @"\AsusService.exe";
+                string serviceExePath = Environment.CurrentDirectory + @"\BriveriaService.exe";
                 if (File.Exists(serviceExePath))
                 {
                     // Started without waiting, so the service may still be handling "-r" while the

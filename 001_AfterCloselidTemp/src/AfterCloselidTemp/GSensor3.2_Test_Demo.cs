@@ -166,6 +166,19 @@ namespace AfterCloselidTemp
         }
     }
 
+    public enum WinError : int
+    {
+        ERROR_SUCCESS = 0
+    }
+
+    public static class DisplayConfigFlags
+    {
+        /// <summary>
+        /// QueryDisplayConfig flag: the paths and modes of the current database.
+        /// </summary>
+        public const uint QDC_DATABASE_CURRENT = 0x00000004;
+    }
+
     public class WinApi
     {
         #region Defines
@@ -446,7 +459,7 @@ NTrigDriverOrientation rotate);
 
         public class User_32
         {
-            [DllImport("user32.dll")]
+            [DllImport("user32.dll", CharSet = CharSet.Auto)]
             public static extern bool EnumDisplayDevices(
             string lpDevice,// device name
             int iDevNum,// display device

@@ -120,7 +120,7 @@ namespace AfterCloselidTemp
             {
                 // Line breaks are normalized to a single separator; empty pieces are skipped
                 // below.
-                result = ((string)result).Replace("\r\n", "\r");
+                result = ((string)result).Replace(Environment.NewLine, "\r");
                 string[] text = ((string)result).Split('\r');
                 if (text.Length >= 2)
                 {
