@@ -59,5 +59,42 @@ namespace Tests
 
             Assert.Equal(tagAR_STATE.AR_ENABLED, AutoRotation());
         }
+
+        [Fact]
+        public void With_the_lid_closed_an_orientation_event_restores_the_saved_auto_rotation()
+        {
+            StatusManager manager = new StatusManager(Dispatcher.CurrentDispatcher);
+            manager.UpdateStatus(false, true, true);
+            manager.AfterCloseLid(true);
+            if (AutoRotation() != tagAR_STATE.AR_DISABLED)
+            {
+                TaichiStatusManager.GSensorKeyboardEventHelper.do_window_plus_o();
+            }
+
+            manager.GSensorOrientationChangeEvent(1);
+            DispatcherFrame frame = new DispatcherFrame();
+            DispatcherTimer end = new DispatcherTimer { Interval = System.TimeSpan.FromSeconds(1) };
+            end.Tick += (sender, e) => { end.Stop(); frame.Continue = false; };
+            end.Start();
+            Dispatcher.PushFrame(frame);
+
+            Assert.Equal(tagAR_STATE.AR_ENABLED, AutoRotation());
+        }
+
+        [Fact]
+        public void With_the_lid_open_the_rotation_fix_turns_the_display_back_to_0()
+        {
+            StatusManager manager = new StatusManager(Dispatcher.CurrentDispatcher);
+            manager.UpdateStatus(false, false, false);
+            manager.AfterOpenLid(true, false);
+            DEVMODE dm = new DEVMODE();
+            User_32.EnumDisplaySettings(null, -1, ref dm);
+            dm.dmDisplayOrientation = 1;
+            User_32.ChangeDisplaySettings(ref dm, 0);
+
+            manager.ChangeRotateStatus();
+
+            Assert.Equal(0u, Rotation());
+        }
     }
 }

@@ -127,6 +127,7 @@ namespace ChangePowerOption
                 //パイプからの出力が受け取れなかったので以下のようにした
 
                 process_.WaitForExit(timeout_);
+                outputWaitHandle.WaitOne(timeout_);
             }
 
             catch (Exception ex)

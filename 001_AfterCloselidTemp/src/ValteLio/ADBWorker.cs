@@ -136,6 +136,7 @@ namespace ValteLio
                 // If the timeout elapses, the shell is not killed here; it is only closed in
                 // finally, and the output gathered so far is still returned.
                 this.process_.WaitForExit(this.timeout_);
+                outputWaitHandle.WaitOne(this.timeout_);
             }
             catch (Exception ex) 
             {
