@@ -299,6 +299,7 @@ namespace AfterCloselidTemp
 				process.StartInfo.UseShellExecute = false;
 				process.StartInfo.CreateNoWindow = true;
 				process.Start();
+				process.Dispose();
 			}
 			catch (Exception)
 			{
@@ -390,10 +391,10 @@ namespace AfterCloselidTemp
 			string errorStr = null;
 			try
 			{
-				// wParam is tested against _screenLock for every message, whatever msg is, before
-				// the power check; a value too large for Int32 throws and is swallowed below.
+				// wParam is tested against _screenLock only for power broadcasts, before the power
+				// check; a value too large for Int32 throws and is swallowed below.
 				int num = wParam.ToInt32();
-				if (num == _screenLock)
+				if (msg == WM_POWERBROADCAST && num == _screenLock)
 				{
 					SetClose();
 				}
@@ -415,7 +416,7 @@ namespace AfterCloselidTemp
 			{
 				// lParam points to a POWERBROADCAST_SETTING whose payload begins at Data.
 				POWERBROADCAST_SETTING pOWERBROADCAST_SETTING = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
-				IntPtr ptr = (IntPtr)((int)lParam + Marshal.SizeOf(pOWERBROADCAST_SETTING));
+				IntPtr ptr = IntPtr.Add(lParam, (int)Marshal.OffsetOf(typeof(POWERBROADCAST_SETTING), "Data"));
 				int num = (int)Marshal.PtrToStructure(ptr, typeof(int));
 				// Only a lid switch setting with a nonzero first payload byte closes the app;
 				// other power settings are ignored.

@@ -65,6 +65,7 @@ namespace AfterCloselidTemp
             WinCode = PowerGetActiveScheme(IntPtr.Zero, ref ptrReande);
 
             UidInstance = (Guid)Marshal.PtrToStructure(ptrReande, typeof(Guid));
+            Marshal.FreeHGlobal(ptrReande);
 
             // Guid.ToString gives the 36-character hyphenated form, the same length
             // Getactivescheme cuts from text.
@@ -168,8 +169,13 @@ namespace AfterCloselidTemp
                     }
                     return;
                 }
-                // Fewer than two lines retries at once, with no count and no limit.
-                this.StartToGetStandByTime();
+                // Fewer than two lines retries at once, counted against the same limit as the
+                // failures below.
+                if (getactiveschemeRepeatCount < 10)
+                {
+                    this.getactiveschemeRepeatCount++;
+                    this.StartToGetStandByTime();
+                }
             }
             catch
             {

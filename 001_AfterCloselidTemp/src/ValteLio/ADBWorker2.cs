@@ -49,9 +49,9 @@ namespace ValteLio
             {
                 if (e.Data == null)
                 {
-                    // Unlike the base class, these handlers call Set with no guard, so an
-                    // end-of-stream event that arrives after the handles are closed in finally
-                    // raises ObjectDisposedException.
+                    // Unlike the base class, these handlers call Set with no guard; both
+                    // end-of-stream events are awaited before finally closes the handles, unless
+                    // the timeout runs out first.
                     outputWaitHandle.Set();
                 }
                 else
@@ -98,6 +98,8 @@ namespace ValteLio
                 // quits.
                 this.process_.StandardInput.WriteLine("exit");
                 this.process_.WaitForExit(this.timeout_);
+                outputWaitHandle.WaitOne(this.timeout_);
+                errorWaitHandle.WaitOne(this.timeout_);
             }
             catch (Exception ex)
             {
