@@ -103,6 +103,8 @@ namespace ChangePowerOption
                 //パイプからの出力が受け取れなかったので以下のようにした
 
                 process_.WaitForExit(timeout_);
+                outputWaitHandle.WaitOne(timeout_);
+                errorWaitHandle.WaitOne(timeout_);
             }
 
             catch (Exception ex)

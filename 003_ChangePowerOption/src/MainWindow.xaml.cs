@@ -182,6 +182,9 @@ namespace ChangePowerOption
                     }
                 };
                 process.Start();
+                // Each command ends before the next starts, so the final setactive comes last.
+                process.WaitForExit();
+                process.Dispose();
             }
             catch (Exception) { }
 
