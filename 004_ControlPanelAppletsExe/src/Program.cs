@@ -169,6 +169,7 @@ namespace Control_Panel_Applets_Exe
                 {
                     System.IO.StreamReader sr = new System.IO.StreamReader(Environment.CurrentDirectory + "\\" + taskXMLPath);
                     string xml = sr.ReadToEnd();
+                    sr.Close();
                     // Every occurrence of the placeholder keyStr in the template is replaced with
                     // the executable path, so the template must contain it exactly as passed.
                     xml = xml.Replace(keyStr, filePath);
