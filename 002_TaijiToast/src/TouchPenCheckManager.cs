@@ -300,6 +300,7 @@ namespace TaijiToast
             // A missing value reads as "" and never matches the panel path, so it counts as wrong.
             string valueHand = key.GetValue(touchHandKey_, "").ToString();
             string valuePen = key.GetValue(touchPenICKey_, "").ToString();
+            key.Close();
 
             // Both hand and pen must point to the primary panel; one correct entry is not enough.
             if (valueHand == APanelDisplayRegistryValue && valuePen == APanelDisplayRegistryValue)
@@ -336,6 +337,7 @@ namespace TaijiToast
                 {
                     key.SetValue(kkey, APanelDisplayRegistryValue);
                 }
+                key.Close();
             }
         }
 
@@ -497,8 +499,8 @@ namespace TaijiToast
                         {
                             keys.Add(@"20-" + @"\\?\HID#" + s + @"#" + key + @"#{4d1e55b2-f16f-11cf-88cb-001111000030}");
                         }
-                        // Stops after the first COL03 device; this break skips vidKey.Close() for
-                        // that key.
+                        // Stops after the first COL03 device.
+                        vidKey.Close();
                         break;
                     }
                     
@@ -540,6 +542,7 @@ namespace TaijiToast
                         {
                             keys.Add(@"20-" + @"\\?\HID#" + s + @"#" + key + @"#{4d1e55b2-f16f-11cf-88cb-001111000030}");
                         }
+                        vidKey.Close();
                         break;
                     }
                     
@@ -554,7 +557,7 @@ namespace TaijiToast
 
         /// <summary>
         /// Returns the first instance subkey whose DeviceDesc contains keyWord, case-sensitive, or
-        /// null. The opened subkeys are not closed.
+        /// null. Each opened subkey is closed once read.
         /// </summary>
         private string GetSubKeyByDeviceDesc(RegistryKey parentKey, string keyWord)
         {
@@ -566,6 +569,7 @@ namespace TaijiToast
                 if (checkkey != null)
                 {
                     string deviceDesc = checkkey.GetValue("DeviceDesc", "").ToString();
+                    checkkey.Close();
                     if (!string.IsNullOrEmpty(deviceDesc) && deviceDesc.Contains(keyWord))
                     {
                         value = key;
@@ -622,9 +626,8 @@ namespace TaijiToast
                             foreach (string ss in subSubNames)
                             {
                                 // Reads Capabilities through the full key name; a missing value
-                                // returns the string "failed", and the cast below then throws,
-                                // which ends Start through its catch.
-                                Object sub = Registry.GetValue(String.Format("{0}\\{1}", subKey.Name, ss), "Capabilities", "failed");
+                                // reads as 0, which is no panel.
+                                Object sub = Registry.GetValue(String.Format("{0}\\{1}", subKey.Name, ss), "Capabilities", 0);
                                 int value = (int)sub;
                                 // A panel instance is chosen only when Capabilities equals 228;
                                 // the first match ends both loops.
@@ -644,8 +647,13 @@ namespace TaijiToast
                                 break;
                             }
                         }
+                        else if (subKey != null)
+                        {
+                            subKey.Close();
+                        }
                     }
                 }
+                parentKey.Close();
             }
             
             // Hard-coded panel ids per model are used only when neither the live display list nor
