@@ -621,12 +621,13 @@ namespace TaichiStatusManager
                                     }
                                 }
 
-                                // _runningCheckAutoRotateThread is only set inside the thread's
-                                // loop, so two quick events can still start two watchers.
+                                // _runningCheckAutoRotateThread is set before the watcher starts,
+                                // so a second quick event does not start another.
                                 if (!_runningCheckAutoRotateThread)
                                 {
                                     Thread t = new Thread(new ThreadStart(CheckAutoRotateChange));
                                     t.IsBackground = true;
+                                    _runningCheckAutoRotateThread = true;
                                     t.Start();
                                 }
                                 else
@@ -684,6 +685,7 @@ namespace TaichiStatusManager
                             {
                                 Thread t = new Thread(new ThreadStart(CheckAutoRotateChange));
                                 t.IsBackground = true;
+                                _runningCheckAutoRotateThread = true;
                                 t.Start();
                             }
                             else
