@@ -284,18 +284,18 @@ namespace AfterCloselidTemp
 		//     Runs the process.
 		//
 		// 参数:
-		//   fileNmae:
-		//     The file nmae.
+		//   fileName:
+		//     The file name.
 		//
-		//   obj:
-		//     The object.
-		private void RunProcess(string fileNmae, string obj)
+		//   arguments:
+		//     The arguments.
+		private void RunProcess(string fileName, string arguments)
 		{
 			try
 			{
 				System.Diagnostics.Process process = new System.Diagnostics.Process();
-				process.StartInfo.FileName = fileNmae;
-				process.StartInfo.Arguments = obj;
+				process.StartInfo.FileName = fileName;
+				process.StartInfo.Arguments = arguments;
 				process.StartInfo.UseShellExecute = false;
 				process.StartInfo.CreateNoWindow = true;
 				process.Start();
@@ -317,10 +317,10 @@ namespace AfterCloselidTemp
 				{
 					// The manager keeps seconds and powercfg wants minutes: 900 becomes 15.
 					// Integer division truncates, so 90 becomes 1 and 30 becomes 0.
-					int num = this._standByTimeManager.ACStandByTime / 60;
-					int num2 = this._standByTimeManager.DCStandByTime / 60;
-					this.RunProcess("powercfg.exe", "-change -standby-timeout-ac " + num);
-					this.RunProcess("powercfg.exe", "-change -standby-timeout-dc " + num2);
+					int acMinutes = this._standByTimeManager.ACStandByTime / 60;
+					int dcMinutes = this._standByTimeManager.DCStandByTime / 60;
+					this.RunProcess("powercfg.exe", "-change -standby-timeout-ac " + acMinutes);
+					this.RunProcess("powercfg.exe", "-change -standby-timeout-dc " + dcMinutes);
 				}
 				catch
 				{
@@ -398,8 +398,7 @@ namespace AfterCloselidTemp
 				{
 					SetClose();
 				}
-				int num2 = msg;
-				if (num2 == WM_POWERBROADCAST)
+				if (msg == WM_POWERBROADCAST)
 				{
 					this.OnPowerBroadcast(wParam, lParam, ref errorStr);
 				}
@@ -415,12 +414,10 @@ namespace AfterCloselidTemp
 			if ((int)wParam == PBT_POWERSETTINGCHANGE)
 			{
 				// lParam points to a POWERBROADCAST_SETTING whose payload begins at Data.
-				POWERBROADCAST_SETTING pOWERBROADCAST_SETTING = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
-				IntPtr ptr = IntPtr.Add(lParam, (int)Marshal.OffsetOf(typeof(POWERBROADCAST_SETTING), "Data"));
-				int num = (int)Marshal.PtrToStructure(ptr, typeof(int));
+				POWERBROADCAST_SETTING setting = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
 				// Only a lid switch setting with a nonzero first payload byte closes the app;
 				// other power settings are ignored.
-				if (pOWERBROADCAST_SETTING.PowerSetting == GUID_LIDSWITCH_STATE_CHANGE && pOWERBROADCAST_SETTING.Data != 0)
+				if (setting.PowerSetting == GUID_LIDSWITCH_STATE_CHANGE && setting.Data != 0)
 				{
 					SetClose();
 				}

@@ -56,20 +56,17 @@ namespace AfterCloselidTemp
 
         private void StartToGetCurrentPower()
         {
-            Guid UidInstance = Guid.Empty;
-            uint WinCode = 0;
-            string description = string.Empty;
-            IntPtr ptrReande = IntPtr.Zero;
-            // The return code is not checked; the memory written to ptrReande holds the scheme
-            // GUID.
-            WinCode = PowerGetActiveScheme(IntPtr.Zero, ref ptrReande);
+            IntPtr activePolicyGuid = IntPtr.Zero;
+            // The return code is not checked; the memory written to activePolicyGuid holds the
+            // scheme GUID.
+            PowerGetActiveScheme(IntPtr.Zero, ref activePolicyGuid);
 
-            UidInstance = (Guid)Marshal.PtrToStructure(ptrReande, typeof(Guid));
-            Marshal.FreeHGlobal(ptrReande);
+            Guid activeScheme = (Guid)Marshal.PtrToStructure(activePolicyGuid, typeof(Guid));
+            Marshal.FreeHGlobal(activePolicyGuid);
 
             // Guid.ToString gives the 36-character hyphenated form, the same length
             // Getactivescheme cuts from text.
-            this._activeSchemeGuid = UidInstance.ToString();
+            this._activeSchemeGuid = activeScheme.ToString();
             StartToGetStandByTime();
         }
         private int getactiveschemeRepeatCount = 0;
@@ -97,7 +94,7 @@ namespace AfterCloselidTemp
             catch
             {
                 // At most 10 retries after exceptions; this counter is shared with
-                // GetAmbientStatusResult and reset only on a successful parse here.
+                // GetStandByTimeResult and reset only on a successful parse here.
                 if (getactiveschemeRepeatCount < 10)
                 {
                     this.getactiveschemeRepeatCount++;
@@ -107,52 +104,51 @@ namespace AfterCloselidTemp
         }
         private void StartToGetStandByTime()
         {
-            ADBWorker adbWorker1 = new ADBWorker();
-            adbWorker1.SuccessCallback = GetAmbientStatusResult;
-            adbWorker1.Timeout = 10000;
-            adbWorker1.WorkerSupportsCancellation = true;
+            ADBWorker adbWorker = new ADBWorker();
+            adbWorker.SuccessCallback = GetStandByTimeResult;
+            adbWorker.Timeout = 10000;
+            adbWorker.WorkerSupportsCancellation = true;
             // Queries the standby idle setting of the sleep subgroup for the active scheme.
             string cmd = "powercfg -q " + _activeSchemeGuid + " SUB_SLEEP STANDBYIDLE";
-            adbWorker1.RunWorkerAsync(cmd);
+            adbWorker.RunWorkerAsync(cmd);
         }
-        private void GetAmbientStatusResult(object result)
+        private void GetStandByTimeResult(object result)
         {
             try
             {
                 // Line breaks are normalized to a single separator; empty pieces are skipped
                 // below.
                 result = ((string)result).Replace(Environment.NewLine, "\r");
-                string[] text = ((string)result).Split('\r');
-                if (text.Length >= 2)
+                string[] lines = ((string)result).Split('\r');
+                if (lines.Length >= 2)
                 {
-                    string[] array = text;
-                    foreach (string text2 in array)
+                    foreach (string line in lines)
                     {
-                        if (!string.IsNullOrEmpty(text2))
+                        if (!string.IsNullOrEmpty(line))
                         {
                             // AC is tested first, so a line containing both AC and DC sets only
                             // the AC value; the number is taken after the first colon.
-                            if (text2.Contains("AC"))
+                            if (line.Contains("AC"))
                             {
                                 try
                                 {
-                                    string[] array2 = text2.Split(':');
+                                    string[] parts = line.Split(':');
                                     // Int32Converter also accepts hexadecimal with a 0x prefix;
                                     // unparsable text falls back to 900 seconds, which is 15
                                     // minutes.
-                                    this._acStandByTime = (int)new Int32Converter().ConvertFromString(array2[1].Trim());
+                                    this._acStandByTime = (int)new Int32Converter().ConvertFromString(parts[1].Trim());
                                 }
                                 catch
                                 {
                                     this._acStandByTime = 900;
                                 }
                             }
-                            else if (text2.Contains("DC"))
+                            else if (line.Contains("DC"))
                             {
                                 try
                                 {
-                                    string[] array3 = text2.Split(':');
-                                    this._dcStandByTime = (int)new Int32Converter().ConvertFromString(array3[1].Trim());
+                                    string[] parts = line.Split(':');
+                                    this._dcStandByTime = (int)new Int32Converter().ConvertFromString(parts[1].Trim());
                                 }
                                 catch
                                 {

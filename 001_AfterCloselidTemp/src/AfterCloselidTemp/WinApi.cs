@@ -144,10 +144,10 @@ namespace AfterCloselidTemp
         {
             lock (syncRoot_)
             {
-                keybd_event((byte)17, (byte)0, 0x00, UIntPtr.Zero); // Ctrl 键位码是17 
-                keybd_event((byte)27, (byte)0, 0x00, UIntPtr.Zero); // Esc 键位码是27
-                keybd_event((byte)27, (byte)0, 0x2, UIntPtr.Zero);  // 释放按键 
-                keybd_event((byte)17, (byte)0, 0x2, UIntPtr.Zero); // 释放按键 
+                keybd_event(17, 0, 0x00, UIntPtr.Zero); // Ctrl 键位码是17 
+                keybd_event(27, 0, 0x00, UIntPtr.Zero); // Esc 键位码是27
+                keybd_event(27, 0, 0x2, UIntPtr.Zero);  // 释放按键 
+                keybd_event(17, 0, 0x2, UIntPtr.Zero); // 释放按键 
             }
         }
         public static void do_Ctrl_Alt_Up()
@@ -156,12 +156,12 @@ namespace AfterCloselidTemp
             {
                 // The keys are pressed Ctrl, Alt, Up and released in reverse order, keeping the
                 // modifiers held around the arrow press.
-                keybd_event((byte)17, (byte)0, 0x00, UIntPtr.Zero); // Ctrl 键位码是17 
-                keybd_event((byte)18, (byte)0, 0x00, UIntPtr.Zero); // Alt
-                keybd_event((byte)38, (byte)0, 0x00, UIntPtr.Zero); // Up
-                keybd_event((byte)38, (byte)0, 0x2, UIntPtr.Zero);  // 释放按键 
-                keybd_event((byte)18, (byte)0, 0x2, UIntPtr.Zero); // 释放按键 
-                keybd_event((byte)17, (byte)0, 0x2, UIntPtr.Zero); // 释放按键 
+                keybd_event(17, 0, 0x00, UIntPtr.Zero); // Ctrl 键位码是17 
+                keybd_event(18, 0, 0x00, UIntPtr.Zero); // Alt
+                keybd_event(38, 0, 0x00, UIntPtr.Zero); // Up
+                keybd_event(38, 0, 0x2, UIntPtr.Zero);  // 释放按键 
+                keybd_event(18, 0, 0x2, UIntPtr.Zero); // 释放按键 
+                keybd_event(17, 0, 0x2, UIntPtr.Zero); // 释放按键 
             }
         }
     }
@@ -421,10 +421,10 @@ NTrigDriverOrientation rotate);
             /// Each call does Init, Rotate, Deinit; Deinit still runs when an earlier step fails,
             /// and the result is true only if all three succeed.
             /// </summary>
-            public static bool SetRotate(NTrigDriverOrientation reotate)
+            public static bool SetRotate(NTrigDriverOrientation rotate)
             {
                 bool result = fnNTrigSensorRotationInit();
-                result &= fnNTrigSensorRotationRotate(reotate);
+                result &= fnNTrigSensorRotationRotate(rotate);
                 result &= fnNTrigSensorRotationDeinit();
                 return result;
             }
@@ -571,17 +571,17 @@ NTrigDriverOrientation rotate);
 public static DISPLAYCONFIG_TOPOLOGY_ID Get_Display_State()
 {
     DISPLAYCONFIG_TOPOLOGY_ID state = DISPLAYCONFIG_TOPOLOGY_ID.DISPLAYCONFIG_TOPOLOGY_FORCE_UINT32;
-    uint num1 = 0;
-    uint num2 = 0;
-    int num3 = -1;
+    uint pathCount = 0;
+    uint modeCount = 0;
+    int status = -1;
 
-    // Flag 1u asks for buffer sizes that cover the active paths only.
-    num3 = GetDisplayConfigBufferSizes(
+    // Flag 1u (QDC_ALL_PATHS) asks for buffer sizes that cover all paths, active or not.
+    status = GetDisplayConfigBufferSizes(
                 1u,
-                out num1, out num2);
+                out pathCount, out modeCount);
 
     //成功：wincommon.ERROR_SUCCESS
-    if (num3 != (int)WinError.ERROR_SUCCESS)
+    if (status != (int)WinError.ERROR_SUCCESS)
         return state;
 
     uint pathsize = (uint)Marshal.SizeOf(displayConfig_PATH_INFO);
@@ -589,32 +589,32 @@ public static DISPLAYCONFIG_TOPOLOGY_ID Get_Display_State()
     // The buffers are sized as count times struct size, using the counts from
     // GetDisplayConfigBufferSizes; they hold the path and mode arrays QueryDisplayConfig writes
     // into.
-    IntPtr ptr1 = Marshal.AllocHGlobal((int)(num1 * pathsize));
-    IntPtr ptr2 = Marshal.AllocHGlobal((int)(num2 * modesize));
-    int num4 = 0;
+    IntPtr pathArray = Marshal.AllocHGlobal((int)(pathCount * pathsize));
+    IntPtr modeArray = Marshal.AllocHGlobal((int)(modeCount * modesize));
+    int topologyId = 0;
 
-    num3 = QueryDisplayConfig(
+    status = QueryDisplayConfig(
                 DisplayConfigFlags.QDC_DATABASE_CURRENT,
-                ref num1, ptr1, ref num2, ptr2, ref num4);
+                ref pathCount, pathArray, ref modeCount, modeArray, ref topologyId);
 
     // Only the topology id is used, so the buffers are freed right after the query, before its
     // status is checked.
-    Marshal.FreeHGlobal(ptr1);
-    Marshal.FreeHGlobal(ptr2);
+    Marshal.FreeHGlobal(pathArray);
+    Marshal.FreeHGlobal(modeArray);
     //成功：wincommon.ERROR_SUCCESS
-    if (num3 != (int)WinError.ERROR_SUCCESS)
+    if (status != (int)WinError.ERROR_SUCCESS)
         return state;
 
     // The topology id comes back through an int and is cast through uint so that high-bit enum
     // values map to the right member.
-    DISPLAYCONFIG_TOPOLOGY_ID id1 = (DISPLAYCONFIG_TOPOLOGY_ID)(uint)num4;
-    switch (id1)
+    DISPLAYCONFIG_TOPOLOGY_ID id = (DISPLAYCONFIG_TOPOLOGY_ID)(uint)topologyId;
+    switch (id)
     {
         case DISPLAYCONFIG_TOPOLOGY_ID.DISPLAYCONFIG_TOPOLOGY_INTERNAL:
         case DISPLAYCONFIG_TOPOLOGY_ID.DISPLAYCONFIG_TOPOLOGY_CLONE:
         case DISPLAYCONFIG_TOPOLOGY_ID.DISPLAYCONFIG_TOPOLOGY_EXTEND:
         case DISPLAYCONFIG_TOPOLOGY_ID.DISPLAYCONFIG_TOPOLOGY_EXTERNAL:
-            state = (DISPLAYCONFIG_TOPOLOGY_ID)(uint)num4;
+            state = id;
             break;
         default:
         break;
@@ -631,8 +631,7 @@ public static EDisplayState GetStates()
 {
             DISPLAYCONFIG_TOPOLOGY_ID state = Get_Display_State();
     
-    DISPLAYCONFIG_TOPOLOGY_ID id1 = (DISPLAYCONFIG_TOPOLOGY_ID)(uint)state;
-    switch (id1)
+    switch (state)
     {
         case DISPLAYCONFIG_TOPOLOGY_ID.DISPLAYCONFIG_TOPOLOGY_INTERNAL:
             return EDisplayState.PC_SCREEN_ONLY;
