@@ -65,7 +65,7 @@ namespace TaijiToast
                     // GetUserDefaultUILanguage returns a LANGID; formatted as 8 hex digits, the
                     // last four are the language id, e.g. 0x0409 gives "00000409" and then "0409",
                     // matching the switch cases.
-                    string p_ID = GetUserDefaultUILanguage().ToString("x8").Substring(4,4);
+                    string languageId = GetUserDefaultUILanguage().ToString("x8").Substring(4,4);
 
                     if (_isAdmin)
                     {
@@ -75,14 +75,14 @@ namespace TaijiToast
 
                         if (MessageCallBackEvent != null)
                         {
-                            MessageCallBackEvent(GetErrorContent2(p_ID), GetErrorTitle(p_ID));
+                            MessageCallBackEvent(GetRebootContent(languageId), GetErrorTitle(languageId));
                         }
                     }
                     else
                     {
                         if (MessageCallBackEvent != null)
                         {
-                            MessageCallBackEvent(GetErrorContent1(p_ID), GetErrorTitle(p_ID));
+                            MessageCallBackEvent(GetSwitchToAdministratorContent(languageId), GetErrorTitle(languageId));
                         }
                     }
                 }
@@ -96,10 +96,10 @@ namespace TaijiToast
                 MessageBox.Show("bbb:" + ex.Message);
             }
         }
-        private string GetErrorTitle(string p_ID)
+        private string GetErrorTitle(string languageId)
         {
             string title = null;
-            switch (p_ID) // languageID
+            switch (languageId) // languageID
             {
                 case "0400": case "0409": case "0c09": case "1009":
                     title = "System Settings"; break;
@@ -130,10 +130,10 @@ namespace TaijiToast
             }
             return title;
         }
-        private string GetErrorContent1(string p_ID)
+        private string GetSwitchToAdministratorContent(string languageId)
         {
             string content = null;
-            switch (p_ID) // languageID
+            switch (languageId) // languageID
             {
                 case "0400":
                 case "0409":
@@ -185,10 +185,10 @@ namespace TaijiToast
             }
             return content;
         }
-        private string GetErrorContent2(string p_ID)
+        private string GetRebootContent(string languageId)
         {
             string content = null;
-            switch (p_ID) // languageID
+            switch (languageId) // languageID
             {
                 case "0400":
                 case "0409":
@@ -327,15 +327,15 @@ namespace TaijiToast
             if (key != null)
             {
                 var touchkeys = GetTouchPossibleKeys();
-                foreach (var kkey in touchkeys)
+                foreach (var valueName in touchkeys)
                 {
-                    key.SetValue(kkey, APanelDisplayRegistryValue);
+                    key.SetValue(valueName, APanelDisplayRegistryValue);
                 }
 
                 var penkeys = GetPenPossibleKeys();
-                foreach (var kkey in penkeys)
+                foreach (var valueName in penkeys)
                 {
-                    key.SetValue(kkey, APanelDisplayRegistryValue);
+                    key.SetValue(valueName, APanelDisplayRegistryValue);
                 }
                 key.Close();
             }
