@@ -50,8 +50,7 @@ namespace ChangePowerOption
         {
             // The argument must be a string; any other type throws here and is reported through
             // OutputCallBack.
-            string pathStr = (string)args.Argument;
-            string outputStr = string.Empty;
+            string command = (string)args.Argument;
             // A process left over from an earlier run of this instance is killed before a new one
             // starts.
             if (process_ != null)
@@ -118,7 +117,7 @@ namespace ChangePowerOption
                 process_.StandardInput.AutoFlush = true;
                 // The command is written before reading starts; cmd's output waits in the pipe
                 // until BeginOutputReadLine.
-                process_.StandardInput.WriteLine(pathStr);
+                process_.StandardInput.WriteLine(command);
                 process_.BeginOutputReadLine();
                 process_.BeginErrorReadLine();
 

@@ -21,8 +21,7 @@ namespace ChangePowerOption
         {
             // The argument must be a string array or null; any other type throws and is reported
             // through OutputCallBack.
-            string[] pathStr = (string[])args.Argument;
-            string outputStr = string.Empty;
+            string[] commands = (string[])args.Argument;
             if (process_ != null)
             {
                 try
@@ -84,14 +83,14 @@ namespace ChangePowerOption
                 //後から入力を行うことも出来るように開いたままにする
                 process_.StandardInput.AutoFlush = true;
                 // With a null array only "exit" is sent, and the result is just cmd's own output.
-                if (pathStr != null)
+                if (commands != null)
                 {
                     //入力
-                    foreach (var str in pathStr)
+                    foreach (var command in commands)
                     {
                         // Lines run in order in the same session, so a command such as cd changes
                         // the context for the lines after it.
-                        process_.StandardInput.WriteLine(str);
+                        process_.StandardInput.WriteLine(command);
                     }
                 }
                 process_.BeginOutputReadLine();

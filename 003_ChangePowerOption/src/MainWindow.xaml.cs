@@ -26,7 +26,7 @@ namespace ChangePowerOption
         /// 11 times.
         /// </summary>
         private int repeatCount = 0;
-        private int repeatCount2 = 0;
+        private int listRepeatCount = 0;
         public MainWindow()
         {
             InitializeComponent();
@@ -41,8 +41,8 @@ namespace ChangePowerOption
             adbWorker.SuccessCallback = Getactivescheme;
             adbWorker.Timeout = 10 * 1000;
             adbWorker.WorkerSupportsCancellation = true;
-            var commadStr = "powercfg -getactivescheme";
-            adbWorker.RunWorkerAsync(commadStr);
+            var command = "powercfg -getactivescheme";
+            adbWorker.RunWorkerAsync(command);
 
         }
 
@@ -51,13 +51,13 @@ namespace ChangePowerOption
             try
             {
                 var res = (string)result;
-                var activeScheme = res.IndexOf(keyWord);
-                if (activeScheme >= 0)
+                var markerIndex = res.IndexOf(keyWord);
+                if (markerIndex >= 0)
                 {
                     // Throws if fewer than 36 characters follow the marker. The catch below counts
                     // that as a retry.
-                    _activeScheme = res.Substring(activeScheme + keyWord.Length, 36);
-                    Start2();
+                    _activeScheme = res.Substring(markerIndex + keyWord.Length, 36);
+                    StartToGetList();
                 }
                 else
                 {
@@ -80,7 +80,7 @@ namespace ChangePowerOption
             }
 
         }
-        private void Start2()
+        private void StartToGetList()
         {
             var adbWorker = new ADBWorker();
             adbWorker.SuccessCallback = GetListResult;
@@ -88,8 +88,8 @@ namespace ChangePowerOption
             //listコマンド実行
             adbWorker.Timeout = 10 * 1000;
             adbWorker.WorkerSupportsCancellation = true;
-            var commadStr = "powercfg -list";
-            adbWorker.RunWorkerAsync(commadStr);
+            var command = "powercfg -list";
+            adbWorker.RunWorkerAsync(command);
         }
 
         //ターミナル出力結果の確認
@@ -109,7 +109,7 @@ namespace ChangePowerOption
                     // afterwards.
                     foreach (var guid in guidList)
                     {
-                        AfterGetGuid(guid);
+                        SetLidAction(guid);
                     }
 
                     //アクティブスキーム設定
@@ -121,19 +121,19 @@ namespace ChangePowerOption
                 }
                 else
                 {
-                    if (repeatCount2 < 10)
+                    if (listRepeatCount < 10)
                     {
-                        repeatCount2++;
-                        Start2();
+                        listRepeatCount++;
+                        StartToGetList();
                     }
                 }
             }
             catch
             {
-                if (repeatCount2 < 10)
+                if (listRepeatCount < 10)
                 {
-                    repeatCount2++;
-                    Start2();
+                    listRepeatCount++;
+                    StartToGetList();
                 }
             }
 
@@ -141,33 +141,33 @@ namespace ChangePowerOption
         //guidを取得するメソッド
         private List<string> GetGuidList(string outputStr)
         {
-            int activeBalance = outputStr.IndexOf(keyWord);
+            int markerIndex = outputStr.IndexOf(keyWord);
             List<string> guidList = new List<string>();
             // IndexOf returns -1 when there are no more markers, which ends the loop. With markers
             // at 10 and 90, two GUIDs are returned. Duplicates are kept.
-            while (activeBalance > 0)
+            while (markerIndex > 0)
             {
-                string getGuid = outputStr.Substring(activeBalance + keyWord.Length, 36);
-                guidList.Add(getGuid);
-                activeBalance = outputStr.IndexOf("GUID: ", activeBalance + 1);
+                string guid = outputStr.Substring(markerIndex + keyWord.Length, 36);
+                guidList.Add(guid);
+                markerIndex = outputStr.IndexOf(keyWord, markerIndex + 1);
             }
 
             return guidList;
         }
 
         //設定
-        private void AfterGetGuid(string activeBalance)
+        private void SetLidAction(string guid)
         {
             // The DC line sets the battery value and the AC line sets the mains value.
-            RunProcess("powercfg", " -setdcvalueindex " + activeBalance + " SUB_BUTTONS LIDACTION 000");
-            RunProcess("powercfg", " -setacvalueindex " + activeBalance + " SUB_BUTTONS LIDACTION 000");
+            RunProcess("powercfg", " -setdcvalueindex " + guid + " SUB_BUTTONS LIDACTION 000");
+            RunProcess("powercfg", " -setacvalueindex " + guid + " SUB_BUTTONS LIDACTION 000");
             RunProcess("powercfg", " -setdcvalueindex SCHEME_BALANCED SUB_BUTTONS LIDACTION 000");
             RunProcess("powercfg", " -setacvalueindex SCHEME_BALANCED SUB_BUTTONS LIDACTION 000");
-            RunProcess("powercfg", " -setactive " + activeBalance);
+            RunProcess("powercfg", " -setactive " + guid);
         }
 
         //引数分のコマンドを実行するメソッド
-        private void RunProcess(string fileNmae, string obj)
+        private void RunProcess(string fileName, string arguments)
         {
             try
             {
@@ -175,8 +175,8 @@ namespace ChangePowerOption
                 {
                     StartInfo = new ProcessStartInfo()
                     {
-                        FileName = fileNmae,
-                        Arguments = obj,
+                        FileName = fileName,
+                        Arguments = arguments,
                         UseShellExecute = false,
                         CreateNoWindow = true,
                     }
