@@ -158,7 +158,7 @@ namespace Control_Panel_Applets_Exe
         /// <summary>
         /// 設定自動啟動
         /// </summary>
-        public static bool SetAutoRun(string keyName, string filePath, string taskXMLPath, string keyStr, string taskName, ref string errorMessage)
+        public static bool SetAutoRun(string keyName, string filePath, string taskXMLPath, string placeholder, string taskName, ref string errorMessage)
         {
             bool isSuccess = false;
             // A missing template is reported through errorMessage and returns false without
@@ -170,9 +170,9 @@ namespace Control_Panel_Applets_Exe
                     System.IO.StreamReader sr = new System.IO.StreamReader(Environment.CurrentDirectory + "\\" + taskXMLPath);
                     string xml = sr.ReadToEnd();
                     sr.Close();
-                    // Every occurrence of the placeholder keyStr in the template is replaced with
-                    // the executable path, so the template must contain it exactly as passed.
-                    xml = xml.Replace(keyStr, filePath);
+                    // Every occurrence of the placeholder in the template is replaced with the
+                    // executable path, so the template must contain it exactly as passed.
+                    xml = xml.Replace(placeholder, filePath);
 
                     using (TaskService ts = new TaskService())
                     {
