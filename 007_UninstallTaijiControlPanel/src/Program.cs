@@ -31,8 +31,8 @@ namespace UninstallTaijiControlPanel
 
                 // Closes every instance with this process name; Kill does not wait, so the tray
                 // process may still be exiting when the registry steps run.
-                Process[] myCListP = Process.GetProcessesByName("BRIVERIACloselid");
-                foreach (Process p in myCListP)
+                Process[] processes = Process.GetProcessesByName("BRIVERIACloselid");
+                foreach (Process p in processes)
                 {
                     p.Kill();
                 }
@@ -85,10 +85,10 @@ namespace UninstallTaijiControlPanel
                         }
                     
                 }
-                using (RegistryKey currentVersion = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
+                using (RegistryKey run = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
                 {
                     // Passing false makes a missing startup value a no-op instead of an exception.
-                    currentVersion.DeleteValue("BRIVERIACloselid.exe", false);
+                    run.DeleteValue("BRIVERIACloselid.exe", false);
                     errMsg += "delete BRIVERIACloselid.exe auto run finish";
                 }
                 string lnkFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Microsoft\Windows\Start Menu\Programs" + @"\Taiji Setting.lnk";
