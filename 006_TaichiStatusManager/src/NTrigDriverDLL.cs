@@ -27,12 +27,12 @@ namespace TaichiStatusManager
         [DllImport("NTrigSensorAPI.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern bool fnSetInputMode(bool penModeStatus, bool touchModeStatus);
 
-        public static bool SetRotate(NTrigDriverOrientation reotate)
+        public static bool SetRotate(NTrigDriverOrientation rotate)
         {
             // The results are combined with &=, so deinit still runs when the middle call fails,
             // and the result is true only if all three succeed.
             bool r = fnNTrigSensorRotationInit();
-            r &= fnNTrigSensorRotationRotate(reotate);
+            r &= fnNTrigSensorRotationRotate(rotate);
             r &= fnNTrigSensorRotationDeinit();
             return r;
         }
@@ -47,12 +47,12 @@ namespace TaichiStatusManager
                 // The raw integer is cast straight to the enum with no range check.
                 nTrigRotate = (NTrigDriverOrientation)realValue;
             }
-            catch (Exception animationQueriesExc)
+            catch (Exception ex)
             {
                 // Failures are shown to the user in message boxes, so a failure here blocks this
                 // thread until they are dismissed.
                 MessageBox.Show("result : " + realValue.ToString());
-                MessageBox.Show(animationQueriesExc.Message);
+                MessageBox.Show(ex.Message);
             }
             r &= fnNTrigSensorRotationDeinit();
             return r;

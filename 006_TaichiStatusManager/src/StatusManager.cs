@@ -301,12 +301,12 @@ namespace TaichiStatusManager
                 string filePath = logFolderPath + "autorotate.txt";
                 if (File.Exists(filePath))
                 {
-                    StreamReader writer = new StreamReader(filePath);
-                    string iVal = writer.ReadLine();
+                    StreamReader reader = new StreamReader(filePath);
+                    string iVal = reader.ReadLine();
                     // Only an exact "1" counts as enabled; any other content reads as disabled.
-                    enable = iVal == "1" ? true : false;
-                    writer.Close();
-                    writer = null;
+                    enable = iVal == "1";
+                    reader.Close();
+                    reader = null;
                 }
             }
             catch (Exception ex)
@@ -503,8 +503,8 @@ namespace TaichiStatusManager
         public StatusManager(Dispatcher uiDispatcher)
         {
             UIDispatcher = uiDispatcher;
-            int MSstandardDllMonitorNumber = this.AScreenIsLock() ? 1 : 2;
-            ExternalScreenPlugIn = StatusManager.GetDisplayCount() > MSstandardDllMonitorNumber;
+            int expectedMonitorCount = this.AScreenIsLock() ? 1 : 2;
+            ExternalScreenPlugIn = StatusManager.GetDisplayCount() > expectedMonitorCount;
         }
 
         /// <summary>
@@ -575,10 +575,10 @@ namespace TaichiStatusManager
                         delay = 850;
                     }
 
-                    // A new timer for every event; each stops itself in want_Tick, so rapid events
+                    // A new timer for every event; each stops itself in OrientationTimer_Tick, so rapid events
                     // each fire once in arrival order.
                     var tmr = new DispatcherTimer();
-                    tmr.Tick += new EventHandler(want_Tick);
+                    tmr.Tick += new EventHandler(OrientationTimer_Tick);
                     tmr.Tag = orientationValue;
                     tmr.Interval = new TimeSpan(0, 0, 0, 0, delay);
                     tmr.Start();
@@ -701,7 +701,7 @@ namespace TaichiStatusManager
         /// <summary>
         /// Stops the timer first so each orientation event is handled a single time.
         /// </summary>
-        void want_Tick(object sender, EventArgs e)
+        void OrientationTimer_Tick(object sender, EventArgs e)
         {
             var tmr = sender as DispatcherTimer;
             tmr.Stop();
@@ -765,7 +765,7 @@ namespace TaichiStatusManager
         /// Appends to log.txt only when the BRIVERIACloselid folder exists; all failures are
         /// swallowed so logging never throws.
         /// </summary>
-        public static void ShowError(string bbb)
+        public static void ShowError(string message)
         {
             try
             {
@@ -785,7 +785,7 @@ namespace TaichiStatusManager
 
                     var fs = new FileStream(logFolderPath + "\\log.txt", mode);
                     var writer = new StreamWriter(fs);
-                    writer.WriteLine(bbb);
+                    writer.WriteLine(message);
                     writer.Flush();
                     writer.Close();
                     fs.Close();
