@@ -30,10 +30,10 @@ namespace TaichiStatusManager
             {
                 // Windows is pressed before O so the system sees Win+O; releasing both afterwards
                 // leaves no key held down.
-                keybd_event(0x5B, 0x00, 0, (UIntPtr)0);
-                keybd_event((byte)'O', 0x00, 0, (UIntPtr)0);
-                keybd_event(0x5B, 0x00, 0x2, (UIntPtr)0);
-                keybd_event((byte)'O', 0x00, 0x2, (UIntPtr)0);
+                keybd_event(0x5B, 0x00, 0, UIntPtr.Zero);
+                keybd_event((byte)'O', 0x00, 0, UIntPtr.Zero);
+                keybd_event(0x5B, 0x00, 0x2, UIntPtr.Zero);
+                keybd_event((byte)'O', 0x00, 0x2, UIntPtr.Zero);
             }
         }
 
@@ -43,10 +43,10 @@ namespace TaichiStatusManager
             {
                 // Same chord pattern as Win+O but with P; the press order matters, the release
                 // order here does not.
-                keybd_event(0x5B, 0x00, 0, (UIntPtr)0);
-                keybd_event((byte)'P', 0x00, 0, (UIntPtr)0);
-                keybd_event(0x5B, 0x00, 0x2, (UIntPtr)0);
-                keybd_event((byte)'P', 0x00, 0x2, (UIntPtr)0);
+                keybd_event(0x5B, 0x00, 0, UIntPtr.Zero);
+                keybd_event((byte)'P', 0x00, 0, UIntPtr.Zero);
+                keybd_event(0x5B, 0x00, 0x2, UIntPtr.Zero);
+                keybd_event((byte)'P', 0x00, 0x2, UIntPtr.Zero);
             }
         }
 
@@ -56,12 +56,12 @@ namespace TaichiStatusManager
             {
                     // Presses Ctrl (0x11), Alt (0x12) and Up (0x26), then releases them in reverse
                     // so Up arrives while both modifiers are down.
-                    keybd_event(0x11, 0x00, 0, (UIntPtr)0);
-                    keybd_event(0x12, 0x00, 0, (UIntPtr)0);
-                    keybd_event(0x26, 0x00, 0, (UIntPtr)0);
-                    keybd_event(0x26, 0x00, 0x2, (UIntPtr)0);
-                    keybd_event(0x12, 0x00, 0x2, (UIntPtr)0);
-                    keybd_event(0x11, 0x00, 0x2, (UIntPtr)0);
+                    keybd_event(0x11, 0x00, 0, UIntPtr.Zero);
+                    keybd_event(0x12, 0x00, 0, UIntPtr.Zero);
+                    keybd_event(0x26, 0x00, 0, UIntPtr.Zero);
+                    keybd_event(0x26, 0x00, 0x2, UIntPtr.Zero);
+                    keybd_event(0x12, 0x00, 0x2, UIntPtr.Zero);
+                    keybd_event(0x11, 0x00, 0x2, UIntPtr.Zero);
             }
         }
     }
